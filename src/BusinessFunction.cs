@@ -5,7 +5,7 @@ namespace AutosysJobRunUtility
     using System.Data.OleDb;
     using System.IO;
     using System.Windows.Forms;
-    using SSH.SshNet;
+    using Renci.SshNet;
     using System.Text.RegularExpressions;
     using AutosysJobRunUtility;
     using System.Threading;

@@ -4,7 +4,7 @@ namespace AutosysJobRunUtility
     using System.Data;
     using System.Data.OleDb;
     using System.Windows.Forms;
-    using SSH.SshNet;
+    using Renci.SshNet;
     using AutosysJobRunUtility;
   
 
