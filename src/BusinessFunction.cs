@@ -432,14 +432,15 @@ namespace AutosysJobRunUtility
 
         /// <summary>
         /// Returns one status per job, in order, after an empty first element from the leading '|'.
-        /// For example, jobs in RU and SU give "|RU|SU", split to ["", "RU", "SU"]. status is never
-        /// reset, so a later call on the same instance also returns earlier entries.
+        /// For example, jobs in RU and SU give "|RU|SU", split to ["", "RU", "SU"]. status is reset
+        /// on each call, so a later call on the same instance returns only its own entries.
         /// </summary>
         public string[] MultiplecheckStatusFunction(List<string> jobName, string owner, string Server, string UserName, string Password, SshClient ssh = null, bool dispose = true)
         {
             // One JobDetails is reused for every name, so any field not overwritten for the
             // current job carries over from the previous one.
             JobDetails job = new JobDetails();
+            status = string.Empty;
             
             try
             {

@@ -88,12 +88,16 @@ namespace AutosysJobRunUtility.Tests
         }
 
         [Fact]
-        public void MultiplecheckStatusFunction_ReadsEachJobsStatus()
+        public void MultiplecheckStatusFunction_ReadsEachJobsCurrentStatus()
         {
+            var jobs = new List<string> { "idle_job", "fail_job" };
+            var function = new BusinessFunction();
             BusinessFunction.InactivateJob(Job("idle_job"), Server, User, Password, Owner);
             BusinessFunction.HoldJob(Job("fail_job"), Server, User, Password, Owner);
-            var statuses = new BusinessFunction().MultiplecheckStatusFunction(new List<string> { "idle_job", "fail_job" }, Owner, Server, User, Password);
-            Assert.Equal(new[] { "", "IN", "OH" }, statuses);
+            Assert.Equal(new[] { "", "IN", "OH" }, function.MultiplecheckStatusFunction(jobs, Owner, Server, User, Password));
+
+            BusinessFunction.HoldJob(Job("idle_job"), Server, User, Password, Owner);
+            Assert.Equal(new[] { "", "OH", "OH" }, function.MultiplecheckStatusFunction(jobs, Owner, Server, User, Password));
         }
 
         [Fact]
