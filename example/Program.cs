@@ -5,9 +5,9 @@ namespace AutosysJobRunUtility.Example
     using System.Linq;
 
     /// <summary>
-    /// Usage: Example.exe SERVER USER PASSWORD OWNER JOB [JOB...]
+    /// Usage: Example.exe SERVER USER PASSWORD OWNER JOB [JOB...] [WORKBOOK.xls|WORKBOOK.xlsx]
     /// Runs the first job and waits for its end, then holds, releases, ices and inactivates it, and
-    /// reads every named job's status.
+    /// reads every named job's status; then prints the workbook's sheet names.
     /// </summary>
     public static class Program
     {
@@ -15,12 +15,13 @@ namespace AutosysJobRunUtility.Example
         {
             if (args.Length < 5)
             {
-                Console.Error.WriteLine("usage: Example.exe SERVER USER PASSWORD OWNER JOB [JOB...]");
+                Console.Error.WriteLine("usage: Example.exe SERVER USER PASSWORD OWNER JOB [JOB...] [WORKBOOK.xls|WORKBOOK.xlsx]");
                 return 2;
             }
 
             string server = args[0], user = args[1], password = args[2], owner = args[3];
-            var jobs = args.Skip(4).ToList();
+            string workbook = args.Skip(4).FirstOrDefault(a => a.EndsWith(".xls", StringComparison.OrdinalIgnoreCase) || a.EndsWith(".xlsx", StringComparison.OrdinalIgnoreCase));
+            var jobs = args.Skip(4).Where(a => a != workbook).ToList();
             Func<JobDetails> job = () => new JobDetails { JobName = jobs[0] };
 
             Print("run", BusinessFunction.ExecuteJobAndGetStatus(job(), server, user, password, owner, "sendevent -E FORCE_STARTJOB -J "));
@@ -35,6 +36,13 @@ namespace AutosysJobRunUtility.Example
 
             var statuses = new BusinessFunction().MultiplecheckStatusFunction(jobs, owner, server, user, password);
             Console.WriteLine("statuses of " + string.Join(", ", jobs) + ": " + string.Join("|", statuses));
+
+            if (workbook != null)
+            {
+                var book = new BusinessFunction1();
+                string first = workbook.EndsWith(".xlsx", StringComparison.OrdinalIgnoreCase) ? book.GetXLSXSheetNames(workbook) : book.GetXLSSheetNames(workbook);
+                Console.WriteLine(first == null ? "sheets of " + workbook + ": not read" : "sheets of " + workbook + ": " + string.Join(", ", book.excelSheets) + " (first " + first + ")");
+            }
             return 0;
         }
 

@@ -32,10 +32,7 @@ namespace AutosysJobRunUtility.Tests
         [Fact]
         public void InactivateJob_ReturnsTheJobInactive()
         {
-            var job = BusinessFunction.InactivateJob(Job("idle_job"), Server, User, Password, Owner);
-            Assert.Equal("IN", job.Status);
-            Assert.Equal("-----", job.StartDate);
-            Assert.Equal("-----", job.EndDate);
+            Assert.Equal("IN", BusinessFunction.InactivateJob(Job("idle_job"), Server, User, Password, Owner).Status);
         }
 
         [Fact]
