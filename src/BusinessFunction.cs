@@ -27,8 +27,8 @@ namespace AutosysJobRunUtility
         private static string Password = string.Empty;
 
         /// <summary>
-        /// Runs the command on the job, then waits until the job leaves RU. The command's own
-        /// output is not returned, so failures show only through the polled status.
+        /// Runs the command on the job, then waits until the job leaves RU. If the command fails,
+        /// returns at once with Status "Unknown" and its error in JobErrorDetails.
         /// </summary>
         public static JobDetails ExecuteJobAndGetStatus(JobDetails job, string autosysServer, string user, string password, string owner, string command)
         {
@@ -37,7 +37,12 @@ namespace AutosysJobRunUtility
                 Server = autosysServer;
                 UserName = user;
                 Password = password;
-                ExecuteJobDzDo(job.JobName, owner, command);
+                job.JobErrorDetails = ExecuteJobDzDo(job.JobName, owner, command);
+                if (job.JobErrorDetails != null)
+                {
+                    job.Status = "Unknown";
+                    return job;
+                }
             }
             catch (Exception e)
             {
@@ -48,7 +53,8 @@ namespace AutosysJobRunUtility
 
         /// <summary>
         /// Returns the first line for sudo/su account errors, the full stderr for other errors, and
-        /// stdout otherwise. Exceptions are not thrown; their message's first line is returned.
+        /// null when the command succeeds. Exceptions are not thrown; their message's first line is
+        /// returned.
         /// </summary>
         private static string ExecuteJobDzDo(string jobName, string owner, string command)
         {
@@ -59,7 +65,7 @@ namespace AutosysJobRunUtility
                 // three fail.
                 int attemptCount = 3;
                 // The passed command ends in "-J ", so the quoted name becomes its last argument.
-                string cmd = string.Format(command+ " " + ShellQuote(jobName));
+                string cmd = string.Format("{0} {1}", command, ShellQuote(jobName));
                 // The password reaches dzdo on stdin (-S), then su - runs cmd in the owner's login
                 // shell. cmd is quoted again so the quotes around the name survive into that
                 // shell.
@@ -88,7 +94,7 @@ namespace AutosysJobRunUtility
                         if (!string.IsNullOrEmpty(cmdOutput.Error))
                             return cmdOutput.Error;
 
-                        return cmdOutput.Result;
+                        return null;
 
                     }
                     finally
@@ -110,7 +116,8 @@ namespace AutosysJobRunUtility
         #region Inactivate Job
 
         /// <summary>
-        /// Sets the job INACTIVE, then blocks until autorep reports IN or the time limit passes.
+        /// Sets the job INACTIVE, then blocks until autorep reports IN or the time limit passes. If
+        /// sendevent fails, returns at once with Status "Unknown" and its error in JobErrorDetails.
         /// </summary>
         public static JobDetails InactivateJob(JobDetails job, string autosysServer, string user, string password, string owner)
         {
@@ -120,7 +127,12 @@ namespace AutosysJobRunUtility
                 UserName = user;
                 Password = password;
 
-                ExecuteJobDzDo(job.JobName, owner, "sendevent -E CHANGE_STATUS -s INACTIVE -J ");
+                job.JobErrorDetails = ExecuteJobDzDo(job.JobName, owner, "sendevent -E CHANGE_STATUS -s INACTIVE -J ");
+                if (job.JobErrorDetails != null)
+                {
+                    job.Status = "Unknown";
+                    return job;
+                }
             }
             catch (Exception e)
             {
@@ -137,7 +149,8 @@ namespace AutosysJobRunUtility
         #region Hold Job
 
         /// <summary>
-        /// Puts the job on hold, then blocks until autorep reports OH or the time limit passes.
+        /// Puts the job on hold, then blocks until autorep reports OH or the time limit passes. If
+        /// sendevent fails, returns at once with Status "Unknown" and its error in JobErrorDetails.
         /// </summary>
         public static JobDetails HoldJob(JobDetails job, string autosysServer, string user, string password, string owner)
         {
@@ -147,7 +160,12 @@ namespace AutosysJobRunUtility
                 UserName = user;
                 Password = password;
 
-                ExecuteJobDzDo(job.JobName, owner, "sendevent -E JOB_ON_HOLD -J ");
+                job.JobErrorDetails = ExecuteJobDzDo(job.JobName, owner, "sendevent -E JOB_ON_HOLD -J ");
+                if (job.JobErrorDetails != null)
+                {
+                    job.Status = "Unknown";
+                    return job;
+                }
             }
             catch (Exception e)
             {
@@ -163,7 +181,8 @@ namespace AutosysJobRunUtility
         #region On Ice Job
 
         /// <summary>
-        /// Puts the job on ice, then blocks until autorep reports OI or the time limit passes.
+        /// Puts the job on ice, then blocks until autorep reports OI or the time limit passes. If
+        /// sendevent fails, returns at once with Status "Unknown" and its error in JobErrorDetails.
         /// </summary>
         public static JobDetails OnIce(JobDetails job, string autosysServer, string user, string password, string owner)
         {
@@ -173,7 +192,12 @@ namespace AutosysJobRunUtility
                 UserName = user;
                 Password = password;
 
-                ExecuteJobDzDo(job.JobName, owner, "sendevent -E JOB_ON_ICE -J ");
+                job.JobErrorDetails = ExecuteJobDzDo(job.JobName, owner, "sendevent -E JOB_ON_ICE -J ");
+                if (job.JobErrorDetails != null)
+                {
+                    job.Status = "Unknown";
+                    return job;
+                }
             }
             catch (Exception e)
             {
@@ -189,8 +213,8 @@ namespace AutosysJobRunUtility
 
 
         /// <summary>
-        /// Sends JOB_OFF_ICE and reads the status once without waiting. A failed read shows the
-        /// error and exits the application.
+        /// Sends JOB_OFF_ICE and reads the status once without waiting; a sendevent error is kept
+        /// in JobErrorDetails. A failed read shows the error and exits the application.
         /// </summary>
         public static JobDetails OFFIce(JobDetails job, string autosysServer, string user, string password, string owner)
         {
@@ -200,7 +224,7 @@ namespace AutosysJobRunUtility
                 UserName = user;
                 Password = password;
 
-                ExecuteJobDzDo(job.JobName, owner, "sendevent -E JOB_OFF_ICE -J ");
+                job.JobErrorDetails = ExecuteJobDzDo(job.JobName, owner, "sendevent -E JOB_OFF_ICE -J ");
             }
             catch (Exception e)
             {
@@ -216,8 +240,8 @@ namespace AutosysJobRunUtility
 
 
         /// <summary>
-        /// Sends JOB_OFF_HOLD and reads the status once without waiting. A failed read shows the
-        /// error and exits the application.
+        /// Sends JOB_OFF_HOLD and reads the status once without waiting; a sendevent error is kept
+        /// in JobErrorDetails. A failed read shows the error and exits the application.
         /// </summary>
         public static JobDetails OFFHold(JobDetails job, string autosysServer, string user, string password, string owner)
         {
@@ -227,7 +251,7 @@ namespace AutosysJobRunUtility
                 UserName = user;
                 Password = password;
 
-                ExecuteJobDzDo(job.JobName, owner, "sendevent -E JOB_OFF_HOLD -J ");
+                job.JobErrorDetails = ExecuteJobDzDo(job.JobName, owner, "sendevent -E JOB_OFF_HOLD -J ");
             }
             catch (Exception e)
             {
@@ -242,8 +266,8 @@ namespace AutosysJobRunUtility
         #region WaitForStatus
 
         /// <summary>
-        /// Empty arguments keep the values set by the previous call. If job.Status already equals
-        /// expectedStatus on entry, no poll is made.
+        /// Empty arguments keep the values set by the previous call. A status held on entry is
+        /// cleared, so the result always comes from a poll.
         /// </summary>
         public static JobDetails WaitForStatus(JobDetails job, string expectedStatus, string owner, 
             string autosysServer = "", string user = "", string password = "")
@@ -261,6 +285,7 @@ namespace AutosysJobRunUtility
 
  
 
+                job.Status = null;
                 var stopWatch = new System.Diagnostics.Stopwatch();
                 stopWatch.Start();
 
@@ -290,7 +315,7 @@ namespace AutosysJobRunUtility
 
         /// <summary>
         /// Waits while the status is empty or RU. Any other value, including "Unknown", ends the
-        /// wait, and a leftover non-RU status returns at once without polling.
+        /// wait. A status held on entry is cleared, so the result always comes from a poll.
         /// </summary>
         public static JobDetails FSJWaitForStatus(JobDetails job, string owner,
              string autosysServer = "", string user = "", string password = "")
@@ -307,6 +332,7 @@ namespace AutosysJobRunUtility
                 if (password != "")
                     Password = password;
 
+                job.Status = null;
                 var stopWatch = new System.Diagnostics.Stopwatch();
                 stopWatch.Start();
 
@@ -374,6 +400,8 @@ namespace AutosysJobRunUtility
             }
             catch (Exception ex)
             {
+                if (dispose && ssh != null)
+                    ssh.Dispose();
                 job.Status = "Unknown";
                 job.JobErrorDetails = new StringReader(ex.Message).ReadLine();
             }
@@ -421,6 +449,8 @@ namespace AutosysJobRunUtility
             }
             catch (Exception ex)
             {
+                if (dispose && ssh != null)
+                    ssh.Dispose();
                 job.Status = "Unknown";
                 job.JobErrorDetails = new StringReader(ex.Message).ReadLine();
                 MessageBox.Show(ex.Message);
@@ -491,7 +521,8 @@ namespace AutosysJobRunUtility
             }
             finally
             {
-                ssh.Dispose();
+                if (dispose && ssh != null)
+                    ssh.Dispose();
             }
 
             MultiplecheckStatus = status.Split('|');
@@ -589,7 +620,7 @@ namespace AutosysJobRunUtility
                     foreach (string jobName in jobCommand)
                     {
                         int attemptCount = 3;
-                        string cmd = string.Format(jobName);
+                        string cmd = string.Format("{0}", jobName);
                         string cmdArgs = string.Format("echo {0} | dzdo -S su - {1} -c {2}", ShellQuote(Password), ShellQuote(owner), ShellQuote(cmd));
 
                         try
@@ -603,6 +634,9 @@ namespace AutosysJobRunUtility
                                 attemptCount = attemptCount - 1;
                             }
                             while (attemptCount > 0 && !string.IsNullOrEmpty(cmdOutput.Error));
+
+                            if (!string.IsNullOrEmpty(cmdOutput.Error))
+                                MessageBox.Show(cmdOutput.Error);
                         }
 
 

@@ -25,6 +25,12 @@ namespace AutosysJobRunUtility.Tests
             Assert.Matches(Date, good.StartDate);
             Assert.Matches(Date, good.EndDate);
 
+            // The same object again, still SU from the first run: the wait must see the new run.
+            string firstStart = good.StartDate;
+            var again = BusinessFunction.ExecuteJobAndGetStatus(good, Server, User, Password, Owner, "sendevent -E FORCE_STARTJOB -J ");
+            Assert.Equal("SU", again.Status);
+            Assert.NotEqual(firstStart, again.StartDate);
+
             var failed = BusinessFunction.ExecuteJobAndGetStatus(Job("fail_job"), Server, User, Password, Owner, "sendevent -E FORCE_STARTJOB -J ");
             Assert.Equal("FA", failed.Status);
         }
@@ -33,6 +39,11 @@ namespace AutosysJobRunUtility.Tests
         public void InactivateJob_ReturnsTheJobInactive()
         {
             Assert.Equal("IN", BusinessFunction.InactivateJob(Job("idle_job"), Server, User, Password, Owner).Status);
+
+            // autouser may read jobowner's job but not change it, so sendevent fails.
+            var denied = BusinessFunction.InactivateJob(Job("idle_job"), Server, User, Password, User);
+            Assert.Equal("Unknown", denied.Status);
+            Assert.Contains("Permission denied", denied.JobErrorDetails);
         }
 
         [Fact]
