@@ -2,12 +2,10 @@ namespace AutosysJobRunUtility
 {
     using System;
     using System.Collections.Generic;
-    using System.Data.OleDb;
     using System.IO;
     using System.Windows.Forms;
     using Renci.SshNet;
     using System.Text.RegularExpressions;
-    using AutosysJobRunUtility;
     using System.Threading;
    
   

@@ -3,9 +3,6 @@ namespace AutosysJobRunUtility
     using System;
     using System.Data;
     using System.Data.OleDb;
-    using System.Windows.Forms;
-    using Renci.SshNet;
-    using AutosysJobRunUtility;
   
 
     /// <summary>
