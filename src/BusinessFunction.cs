@@ -504,16 +504,16 @@ namespace AutosysJobRunUtility
 
                         }
                     }
-                    catch(Exception ex4)
+                    catch(Exception ex)
                     {
                         // An exception stops the remaining jobs, but the statuses gathered so far
                         // are still split and returned.
-                        MessageBox.Show(ex4.Message);
+                        MessageBox.Show(ex.Message);
                     }
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    MessageBox.Show(ex2.Message);
+                    MessageBox.Show(ex.Message);
                     Application.Exit();
                 }
             }
@@ -615,11 +615,10 @@ namespace AutosysJobRunUtility
                 try
                 {
                     ssh.Connect();
-                    foreach (string jobName in jobCommand)
+                    foreach (string command in jobCommand)
                     {
                         int attemptCount = 3;
-                        string cmd = string.Format("{0}", jobName);
-                        string cmdArgs = string.Format("echo {0} | dzdo -S su - {1} -c {2}", ShellQuote(Password), ShellQuote(owner), ShellQuote(cmd));
+                        string cmdArgs = string.Format("echo {0} | dzdo -S su - {1} -c {2}", ShellQuote(Password), ShellQuote(owner), ShellQuote(command));
 
                         try
                         {
@@ -638,9 +637,9 @@ namespace AutosysJobRunUtility
                         }
 
 
-                        catch (Exception ex2)
+                        catch (Exception ex)
                         {
-                            MessageBox.Show(ex2.Message);
+                            MessageBox.Show(ex.Message);
                         }
 
                     }
