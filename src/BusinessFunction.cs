@@ -541,13 +541,12 @@ namespace AutosysJobRunUtility
                 var reader = new StringReader(cmdOutput);
                 string line;
                 bool jobFound = false;
-                var jobNameOriginal = job.JobName;
 
                 while ((line = reader.ReadLine()) != null)
                 {
                     // This is a prefix match: the first line beginning with the name is taken,
                     // even when that job's name only starts with this one.
-                    if (line.StartsWith(jobNameOriginal))
+                    if (line.StartsWith(job.JobName))
                     {
                         jobFound = true;
                         break;
@@ -559,10 +558,9 @@ namespace AutosysJobRunUtility
                     return false;
                 }
 
-                RegexOptions options = RegexOptions.None;
                 // Columns are padded with runs of spaces. Collapsing them leaves single spaces, so
                 // a date and its time become two fields.
-                Regex regex = new Regex("[ ]{2,}", options);
+                Regex regex = new Regex("[ ]{2,}");
                 line = regex.Replace(line, " ");
 
                 var fields = line.Split(' ');
